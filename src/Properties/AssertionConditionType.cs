@@ -1,0 +1,17 @@
+#pragma warning restore 1591
+
+namespace Valdefen.TalbeNo.Properties
+{
+    /// <summary>
+    /// Condition kinds an assertion method can check on its argument.
+    /// </summary>
+    public enum AssertionConditionType
+    {
+        IS_TRUE = 0,
+        IS_FALSE = 1,
+        IS_NULL = 2,
+        IS_NOT_NULL = 3,
+    }
+}
+
+#pragma warning restore 1591

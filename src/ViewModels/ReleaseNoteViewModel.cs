@@ -1,0 +1,53 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Input;
+
+namespace Valdefen.TalbeNo.ViewModels
+{
+public class ReleaseNoteViewModel : BaseViewModel
+{
+    private string _name;
+    public ReleaseNoteViewModel(Valdefen.TalbeNo.Core.IReleaseNote releaseNote)
+    {
+        Name = releaseNote.Name;
+
+        // A null download leaves nothing to open; write and open failures are swallowed, so the
+        // viewer may open an older file at the same path.
+        OpenCommand = new TalbeNoViewModel.BaseCommand(() =>
+        {
+            byte[] file_data;
+            file_data = releaseNote.Download();
+            if (file_data == null) return;
+
+            var folder = Valdefen.TalbeNo.Core.Blob.ReleaseNote.FolderLocation; 
+            Directory.CreateDirectory(folder);
+            // The file name is the note name plus .pdf, so notes with the same name overwrite each
+            // other.
+            var filepath = Path.Combine(folder, releaseNote.Name + ".pdf");
+            try
+            {
+                File.WriteAllBytes(filepath, file_data);
+            }
+            catch (Exception)
+            {
+            }
+
+            try
+            {
+                Process.Start(filepath);
+            }
+            catch (Exception)
+            {
+            }
+        });
+    }
+    public string Name
+    {
+        get => _name;
+        set => _name = value;
+    }
+    public ICommand OpenCommand { get; }
+
+}
+}
