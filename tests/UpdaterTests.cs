@@ -17,7 +17,7 @@ namespace Valdefen.TalbeNo.Tests
             Storage.Publish($"TalbeNo/{running}/TalbeNo.msi", $"DisplayName=TalbeNo\nDisplayVersion={running}\n");
             Assert.False(Updater.UpdateAvailable());
 
-            var newer = new Version(running.Major + 1, 0);
+            var newer = new Version(running.Major + 1, new Random().Next(65535));
             Storage.Publish($"TalbeNo/{newer}/TalbeNo.msi", $"DisplayName=TalbeNo\nDisplayVersion={newer}\n");
             Assert.True(Updater.UpdateAvailable());
 
