@@ -69,15 +69,16 @@ namespace Valdefen.TalbeNo.Core.Sync
                 if (Directory.Exists(staging))
                     Directory.Delete(staging, true);
 
+                var container = Blob.Container;
                 var prefix = $"{_software.Name}/{_version}/";
                 var files = new List<BlobItem>();
-                await foreach (var file in Blob.Container.GetBlobsAsync(new GetBlobsOptions { Prefix = prefix }))
+                await foreach (var file in container.GetBlobsAsync(new GetBlobsOptions { Prefix = prefix }))
                     files.Add(file);
                 for (var i = 0; i < files.Count; i++)
                 {
                     var path = Path.Combine(staging, files[i].Name.Substring(prefix.Length));
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    await Blob.Container.GetBlobClient(files[i].Name).DownloadToAsync(path);
+                    await container.GetBlobClient(files[i].Name).DownloadToAsync(path);
                     OnProgressUpdated(SyncProgress.ProgressStatus.Sync, 100.0 * (i + 1) / files.Count);
                 }
 
