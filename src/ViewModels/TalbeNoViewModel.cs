@@ -60,9 +60,6 @@ namespace Valdefen.TalbeNo.ViewModels
             {
                 ReleaseNotesVisible = true;
             });
-            // This is async void, so the constructor does not wait for it. Licensing and the
-            // package fetch continue after construction returns.
-            RefreshView();
 
             InstallUpdate = new BaseCommand(async () =>
             {
@@ -102,6 +99,10 @@ namespace Valdefen.TalbeNo.ViewModels
             {
                 Process.Start("https://helpcentre.example/");
             });
+
+            // This is async void, so the constructor does not wait for it. Licensing and the
+            // package fetch continue after construction returns, with every command in place.
+            RefreshView();
         }
 
         private async void RefreshView()
