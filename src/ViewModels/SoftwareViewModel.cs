@@ -40,9 +40,16 @@ namespace Valdefen.TalbeNo.ViewModels
                         break;
                     case SoftwareType.Catalogue:
                     case SoftwareType.Preset:
-                        var release_notes = Valdefen.TalbeNo.Core.Blob.ReleaseNotes(Software);
-                        propertySetter(new ReleaseNotesViewModel(release_notes,Software.Name));
-                        releaseNotesViewVisible(true);
+                        try
+                        {
+                            var release_notes = Valdefen.TalbeNo.Core.Blob.ReleaseNotes(Software);
+                            propertySetter(new ReleaseNotesViewModel(release_notes,Software.Name));
+                            releaseNotesViewVisible(true);
+                        }
+                        catch (Exception)
+                        {
+                            // Storage could not be reached; the panel stays closed.
+                        }
                         break;
                     default:
                         return;
@@ -357,17 +364,24 @@ namespace Valdefen.TalbeNo.ViewModels
             {
                 // Reuses a running syncer if one exists, otherwise creates one; a null result
                 // means there is nothing to sync.
-                var sync = Valdefen.TalbeNo.Core.Sync.Syncer.CurrentSyncer(_softwareViewModel.Software) ??
-                           Valdefen.TalbeNo.Core.Sync.Syncer.CreateSyncer(_softwareViewModel.Software);
-                if (sync == null)
-                    return;
-                // This adds another handler on each run, so the same syncer can deliver progress
-                // to this row more than once.
-                sync.ProgressUpdated += _softwareViewModel.OnProgressUpdated;
-                await sync.Sync();
-                // Refresh runs after the await, on the calling context, so the row reflects the
-                // finished sync.
-                _softwareViewModel.Refresh();
+                try
+                {
+                    var sync = Valdefen.TalbeNo.Core.Sync.Syncer.CurrentSyncer(_softwareViewModel.Software) ??
+                               Valdefen.TalbeNo.Core.Sync.Syncer.CreateSyncer(_softwareViewModel.Software);
+                    if (sync == null)
+                        return;
+                    // This adds another handler on each run, so the same syncer can deliver progress
+                    // to this row more than once.
+                    sync.ProgressUpdated += _softwareViewModel.OnProgressUpdated;
+                    await sync.Sync();
+                    // Refresh runs after the await, on the calling context, so the row reflects the
+                    // finished sync.
+                    _softwareViewModel.Refresh();
+                }
+                catch (Exception)
+                {
+                    // Storage could not be reached; the row stays as it was for another try.
+                }
             }
 
             public void RaiseCanExecuteChanged()

@@ -63,7 +63,14 @@ namespace Valdefen.TalbeNo.ViewModels
 
             InstallUpdate = new BaseCommand(async () =>
             {
-                await Task.Run(Updater.InstallUpdate);
+                try
+                {
+                    await Task.Run(Updater.InstallUpdate);
+                }
+                catch (Exception)
+                {
+                    // Storage could not be reached; the update stays offered for another try.
+                }
             });
             
             // The second delegate is CanExecute. A null key makes the lifted comparison false, so
@@ -89,9 +96,16 @@ namespace Valdefen.TalbeNo.ViewModels
                 // The spinner covers only the package fetch. The update check below runs after it
                 // has stopped.
                 SyncSpin = true;
-                Softwares = await Task.Run(UpdateSoftwares);
-                SyncSpin = false;
-                UpdateAvailable = await Task.Run(Updater.UpdateAvailable);
+                try
+                {
+                    Softwares = await Task.Run(UpdateSoftwares);
+                    SyncSpin = false;
+                    UpdateAvailable = await Task.Run(Updater.UpdateAvailable);
+                }
+                catch (Exception)
+                {
+                    SyncSpin = false;
+                }
                 ResetTimer();
             });
 
@@ -110,12 +124,20 @@ namespace Valdefen.TalbeNo.ViewModels
             // The order matters. Licensing is set up first, then packages are fetched, and only
             // then is MessageVisibility read, so the message reflects the license just retrieved.
             SyncSpin = true;
-            await Task.Run(SetupLicensing);
-            Softwares = await Task.Run(UpdateSoftwares);
-            SyncSpin = false;
-            // Shows the message when no user license was found after setup.
-            MessageVisibility = Licensing.UserLicense == null;
-            UpdateAvailable = await Task.Run(Updater.UpdateAvailable);
+            try
+            {
+                await Task.Run(SetupLicensing);
+                Softwares = await Task.Run(UpdateSoftwares);
+                SyncSpin = false;
+                // Shows the message when no user license was found after setup.
+                MessageVisibility = Licensing.UserLicense == null;
+                UpdateAvailable = await Task.Run(Updater.UpdateAvailable);
+            }
+            catch (Exception)
+            {
+                // A failed fetch or check leaves the list as it was; the timer tries again.
+                SyncSpin = false;
+            }
             ResetTimer();
         }
 
