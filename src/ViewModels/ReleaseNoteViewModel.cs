@@ -12,8 +12,7 @@ public class ReleaseNoteViewModel : BaseViewModel
     {
         Name = releaseNote.Name;
 
-        // A null download leaves nothing to open; write and open failures are swallowed, so the
-        // viewer may open an older file at the same path.
+        // A null download or a failed write leaves nothing to open; an open failure is swallowed.
         OpenCommand = new TalbeNoViewModel.BaseCommand(() =>
         {
             byte[] file_data;
@@ -31,6 +30,7 @@ public class ReleaseNoteViewModel : BaseViewModel
             }
             catch (Exception)
             {
+                return;
             }
 
             try
