@@ -14,6 +14,7 @@ namespace Valdefen.TalbeNo.ViewModels
     internal class TalbeNoViewModel : BaseViewModel
     {
         private Timer interval;
+        private readonly object _timerLock = new object();
         
         public ICommand InstallUpdate { get; }
 
@@ -36,18 +37,21 @@ namespace Valdefen.TalbeNo.ViewModels
         /// </summary>
         private void ResetTimer()
         {
-            interval?.Stop();
-            interval?.Close();
-            interval?.Dispose();
-            interval = null;
-            interval = new Timer(TimeSpan.FromHours(4).TotalMilliseconds);
-            // System.Timers.Timer raises Elapsed on a thread-pool thread, so RefreshView and the
-            // property setters it reaches can run off the UI thread.
-            interval.Elapsed += (sender, args) =>
+            lock (_timerLock)
             {
-                RefreshView();
-            };
-            interval.Start();
+                interval?.Stop();
+                interval?.Close();
+                interval?.Dispose();
+                interval = null;
+                interval = new Timer(TimeSpan.FromHours(4).TotalMilliseconds);
+                // System.Timers.Timer raises Elapsed on a thread-pool thread, so RefreshView and the
+                // property setters it reaches can run off the UI thread.
+                interval.Elapsed += (sender, args) =>
+                {
+                    RefreshView();
+                };
+                interval.Start();
+            }
         }
         
         public TalbeNoViewModel()
