@@ -15,8 +15,7 @@ public class ReleaseNoteViewModel : BaseViewModel
         // A null download or a failed write leaves nothing to open; an open failure is swallowed.
         OpenCommand = new TalbeNoViewModel.BaseCommand(() =>
         {
-            byte[] file_data;
-            file_data = releaseNote.Download();
+            var file_data = releaseNote.Download();
             if (file_data == null) return;
 
             var folder = Valdefen.TalbeNo.Core.Blob.ReleaseNote.FolderLocation; 

@@ -42,7 +42,6 @@ namespace Valdefen.TalbeNo.ViewModels
                 interval?.Stop();
                 interval?.Close();
                 interval?.Dispose();
-                interval = null;
                 interval = new Timer(TimeSpan.FromHours(4).TotalMilliseconds);
                 // System.Timers.Timer raises Elapsed on a thread-pool thread, so RefreshView and the
                 // property setters it reaches can run off the UI thread.
@@ -229,7 +228,6 @@ namespace Valdefen.TalbeNo.ViewModels
             // even for the same instance.
             set
             {
-                _softwares = null;
                 _softwares = value;
                 OnPropertyChanged(nameof(Softwares));
             }
@@ -243,7 +241,6 @@ namespace Valdefen.TalbeNo.ViewModels
             set
             {
                 if (string.Equals(_licenseKeyTip, value)) return;
-                _licenseKeyTip = null;
                 _licenseKeyTip = value;
                 OnPropertyChanged(nameof(LicenseKeyTip));
             }
@@ -405,7 +402,6 @@ namespace Valdefen.TalbeNo.ViewModels
             get => _releaseNotes;
             set
             {
-                _releaseNotes = null;
                 _releaseNotes = value;
                 OnPropertyChanged(nameof(ReleaseNotes));
             }
