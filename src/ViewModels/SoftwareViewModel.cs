@@ -350,9 +350,9 @@ namespace Valdefen.TalbeNo.ViewModels
             private readonly SoftwareViewModel _softwareViewModel;
             public event EventHandler CanExecuteChanged = delegate { };
 
-            public Update(SoftwareViewModel sfv)
+            public Update(SoftwareViewModel softwareViewModel)
             {
-                _softwareViewModel = sfv;
+                _softwareViewModel = softwareViewModel;
             }
 
             public bool CanExecute(object parameter)

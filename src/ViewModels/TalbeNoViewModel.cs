@@ -13,7 +13,7 @@ namespace Valdefen.TalbeNo.ViewModels
 {
     internal class TalbeNoViewModel : BaseViewModel
     {
-        private Timer interval;
+        private Timer _timer;
         private readonly object _timerLock = new object();
         
         public ICommand InstallUpdate { get; }
@@ -39,17 +39,17 @@ namespace Valdefen.TalbeNo.ViewModels
         {
             lock (_timerLock)
             {
-                interval?.Stop();
-                interval?.Close();
-                interval?.Dispose();
-                interval = new Timer(TimeSpan.FromHours(4).TotalMilliseconds);
+                _timer?.Stop();
+                _timer?.Close();
+                _timer?.Dispose();
+                _timer = new Timer(TimeSpan.FromHours(4).TotalMilliseconds);
                 // System.Timers.Timer raises Elapsed on a thread-pool thread, so RefreshView and the
                 // property setters it reaches can run off the UI thread.
-                interval.Elapsed += (sender, args) =>
+                _timer.Elapsed += (sender, args) =>
                 {
                     RefreshView();
                 };
-                interval.Start();
+                _timer.Start();
             }
         }
         
@@ -208,12 +208,12 @@ namespace Valdefen.TalbeNo.ViewModels
             // Each package view model gets two callbacks, so it can open the release-notes panel
             // and supply its own notes.
             return new ObservableCollection<SoftwareViewModel>(
-                Blob.GetAvailableSoftware().Softwares.Select(x => new SoftwareViewModel(x, b =>
+                Blob.GetAvailableSoftware().Softwares.Select(x => new SoftwareViewModel(x, visible =>
                     {
-                        ReleaseNotesVisible = b;
-                    }, list =>
+                        ReleaseNotesVisible = visible;
+                    }, releaseNotes =>
                     {
-                        ReleaseNotes = list;
+                        ReleaseNotes = releaseNotes;
                     })
                 )
             );
@@ -361,13 +361,13 @@ namespace Valdefen.TalbeNo.ViewModels
 
         public class BaseCommand : ICommand
         {
-            private readonly Action _refresh;
+            private readonly Action _action;
 
             public event EventHandler CanExecuteChanged = delegate { };
 
-            public BaseCommand(Action refresh)
+            public BaseCommand(Action action)
             {
-                _refresh = refresh;
+                _action = action;
             }
 
             /// <summary>
@@ -384,7 +384,7 @@ namespace Valdefen.TalbeNo.ViewModels
             /// </summary>
             public async void Execute(object parameter)
             {
-                await Task.Run(() => { _refresh.Invoke(); });
+                await Task.Run(() => { _action.Invoke(); });
             }
 
             public void RaiseCanExecuteChanged()
